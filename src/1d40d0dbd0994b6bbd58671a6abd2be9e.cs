@@ -36,7 +36,7 @@ namespace Subassembly
                     bNeedRecompile = true;
             }
             else
-                return; //code template file does not exist
+                bNeedRecompile = false; //code template file does not exist: load the existing proxy dll
 
             if (bNeedRecompile)
             {

@@ -77,6 +77,10 @@ namespace Subassembly.Tests
             File.SetLastWriteTime(Template, proxyTime.AddMinutes(1));
             Run(out output, "Draw");
             Assert.StartsWith("Redraw: ", output);
+
+            File.Delete(Template);
+            Assert.Equal(0, Run(out output, "Draw"));
+            Assert.StartsWith("Redraw: ", output);
         }
 
         [Fact]
@@ -89,12 +93,6 @@ namespace Subassembly.Tests
             File.WriteAllText(Template, "not C#");
             Assert.NotEqual(0, Run(out output, "Draw"));
             Assert.Contains("Failed to compile assembly from source!", output);
-
-            File.Copy(Template + ".bak", Template, true);
-            Assert.Equal(0, Run(out _, "Draw"));
-            File.Delete(Template);
-            Assert.NotEqual(0, Run(out output, "Draw"));
-            Assert.Contains("NullReferenceException", output);
         }
     }
 }
