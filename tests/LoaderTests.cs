@@ -86,7 +86,7 @@ namespace Subassembly.Tests
         [Fact]
         public void ErrorPaths()
         {
-            File.Move(Template, Template + ".bak");
+            File.Delete(Template);
             Assert.NotEqual(0, Run(out string output, "Draw"));
             Assert.Contains("TypeInitializationException", output);
 
