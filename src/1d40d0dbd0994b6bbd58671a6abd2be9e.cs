@@ -23,16 +23,16 @@ namespace Subassembly
             string currentAssemblyDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             string proxyDllFile = System.IO.Path.Combine(currentAssemblyDir, "1d40d0dbd0994b6bbd586716abd2be9e_Proxy.dll");
             string executableDir = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-            string codeTempleFile = System.IO.Path.Combine(executableDir, "ProxyDllTemplate.tpl");
+            string codeTemplateFile = System.IO.Path.Combine(executableDir, "ProxyDllTemplate.tpl");
 
             bool bNeedRecompile = false;
             if (!System.IO.File.Exists(proxyDllFile))
                 bNeedRecompile = true;
-            else if (System.IO.File.Exists(codeTempleFile))
+            else if (System.IO.File.Exists(codeTemplateFile))
             {
                 DateTime proxyLastWriteTime = System.IO.File.GetLastWriteTime(proxyDllFile);
-                DateTime codeTempleLastWriteTime = System.IO.File.GetLastWriteTime(codeTempleFile);
-                if (proxyLastWriteTime < codeTempleLastWriteTime)
+                DateTime codeTemplateLastWriteTime = System.IO.File.GetLastWriteTime(codeTemplateFile);
+                if (proxyLastWriteTime < codeTemplateLastWriteTime)
                     bNeedRecompile = true;
             }
             else
@@ -40,7 +40,7 @@ namespace Subassembly
 
             if (bNeedRecompile)
             {
-                string strCodeTemplate = System.IO.File.ReadAllText(codeTempleFile);
+                string strCodeTemplate = System.IO.File.ReadAllText(codeTemplateFile);
                 string replacedCode = strCodeTemplate.Replace("%SubassemblyClassName_Proxy%", "CH_DE_Kabeltrog_Ausfuehrungsart_1_V2020");
                 replacedCode = replacedCode.Replace("%XamlFileName_Proxy%", "1d40d0dbd0994b6bbd586716abd2be9e");
                 replacedCode = replacedCode.Replace("%Version_Proxy%", "13.0.613.0");
