@@ -44,10 +44,7 @@ namespace Subassembly
                 string replacedCode = strCodeTemplate.Replace("%SubassemblyClassName_Proxy%", "CH_DE_Kabeltrog_Ausfuehrungsart_1_V2020");
                 replacedCode = replacedCode.Replace("%XamlFileName_Proxy%", "1d40d0dbd0994b6bbd586716abd2be9e");
                 replacedCode = replacedCode.Replace("%Version_Proxy%", "13.0.613.0");
-                string assemblyReferenced_WindowsFormsDll = "System.Windows.Forms.dll";
-                string assemblyReferenced_CSharp = "Microsoft.CSharp.dll";
-                string assemblyReferenced_SystemDll = "System.dll";
-                string[] referencedAssemblies = { assemblyReferenced_WindowsFormsDll, assemblyReferenced_CSharp, assemblyReferenced_SystemDll };
+                string[] referencedAssemblies = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 if (System.IO.File.Exists(proxyDllFile))
                     System.IO.File.Delete(proxyDllFile);
