@@ -98,8 +98,7 @@ namespace Subassembly
 
                 if (compilerResults.Errors.HasErrors)
                 {
-                    string errorMsg = "Failed to compile assembly from source!" + compilerResults.Errors.ToString();
-                    throw new ApplicationException(errorMsg);
+                    throw new ApplicationException("Failed to compile assembly from source!" + compilerResults.Errors.ToString());
                 }
             }
         }
